@@ -1,0 +1,7 @@
+namespace SelvaVex.Migration.Shared.DTO.Director.Track.Administration
+{
+    public class ActionRow : DatabaseActionRow
+    {
+        public string Project { get; set; } = null!;
+    }
+}

@@ -1,0 +1,15 @@
+using System.Text.Json;
+
+namespace SelvaVex.Migration.Shared.DTO.Director.Track.Execution;
+
+public class TrackConcurrentJobList
+{
+    public int ConcurrencyLimit { get; set; }
+
+    public IEnumerable<TrackConcurrentJobRow> Rows { get; set; } = null!;
+
+    public bool IsDifferentThan(TrackConcurrentJobList concurrentJobList)
+    {
+        return concurrentJobList == null || JsonSerializer.Serialize(this) != JsonSerializer.Serialize(concurrentJobList);
+    }
+}
