@@ -24,7 +24,6 @@ using SelvaVex.Migration.Shared.DTO.Director.VS;
 using SelvaVex.Portal.DTO.Director;
 using SelvaVex.SignalR;
 using SelvaVex.Utilities;
-using SelvaVex.VsExtension.Cli.Properties;
 using SelvaVex.VsExtension.Cli.Services;
 using SelvaVex.VsExtension.Cli.ViewModels;
 
@@ -116,6 +115,7 @@ namespace SelvaVex.VsExtension.Cli.Views
 
         private async void Event_OnChecked(object sender, RoutedEventArgs e)
         {
+            ViewModel.BusinessObjectMode = BusinessObjectMode.Event;
             var events = await _apiClient.GetEventsList(ViewModel.SelectedTrack.TrackID, ViewModel.EngineCode == EngineCode.Source);
             ViewModel.Events = new ObservableCollection<ViewModelEvent>(events.Select(ev => new ViewModelEvent(ev)));
         }
@@ -294,7 +294,7 @@ namespace SelvaVex.VsExtension.Cli.Views
             appSettings.Add(new XElement("add",
                 new XAttribute("key", key),
                 new XAttribute("value", _engineDeployment.Engine.LoadLibrary)));
-            foreach (var row in _engineDeployment.Settings.Where(s => s.Type == (int?)SettingType.Connection))
+            foreach (var row in _engineDeployment.Settings.Where(s => s.Type == SettingType.Connection))
             {
                 appSettings.Add(new XElement("add",
                     new XAttribute("key", row.Name),

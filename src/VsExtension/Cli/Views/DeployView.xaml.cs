@@ -280,7 +280,7 @@ public partial class DeployView : UserControl
                 track.TrackStatus = "Initiating setup";
                 // The setup dialog must be built and shown on the UI thread, so it runs through
                 // the dispatcher.
-                await Application.Current.Dispatcher.InvokeAsync(async () =>
+                await await Application.Current.Dispatcher.InvokeAsync(async () =>
                 {
                     (bool isExport, bool isImport) = ViewModel.EngineCode switch
                     {

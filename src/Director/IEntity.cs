@@ -1,0 +1,8 @@
+namespace SelvaVex.Director;
+
+public interface IEntity
+{
+    Guid EntityID { get; }
+
+    string Name { get; }
+}

@@ -1,0 +1,8 @@
+namespace SelvaVex.Director.JobParameters;
+
+public class JobItemSet
+{
+    public int SetID { get; set; }
+
+    public string Source { get; set; } = null!;
+}

@@ -1,0 +1,6 @@
+namespace SelvaVex.Director.JobParameters;
+
+public enum ProfilingLevel
+{
+    Disabled
+}

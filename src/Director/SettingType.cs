@@ -1,0 +1,6 @@
+namespace SelvaVex.Director;
+
+public enum SettingType
+{
+    Connection
+}

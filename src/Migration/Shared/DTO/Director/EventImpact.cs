@@ -1,0 +1,5 @@
+namespace SelvaVex.Migration.Shared.DTO.Director;
+
+public enum EventImpact
+{
+}

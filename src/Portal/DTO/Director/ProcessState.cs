@@ -1,0 +1,8 @@
+namespace SelvaVex.Portal.DTO.Director;
+
+public enum ProcessState
+{
+    Running,
+    Stopped,
+    Debugging
+}

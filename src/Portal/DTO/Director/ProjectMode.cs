@@ -1,0 +1,5 @@
+namespace SelvaVex.Portal.DTO.Director;
+
+public enum ProjectMode
+{
+}

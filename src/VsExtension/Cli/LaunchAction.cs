@@ -1,0 +1,7 @@
+namespace SelvaVex.VsExtension.Cli;
+
+public enum LaunchAction
+{
+    Deploy,
+    Debug
+}
