@@ -81,7 +81,7 @@ public class DeployTests
     [Fact]
     public async Task HubConnectionKeepsTryingUntilTheHubIsUpThenDeliversThePulse()
     {
-        var address = new Uri($"http://127.0.0.1:{PortalServices.FreePort()}/");
+        var address = new Uri($"http://localhost:{PortalServices.FreePort()}/");
         var received = new TaskCompletionSource<DirectorMasterPulse>();
         var connection = new RetryingHubConnection(null);
         // The hub is not up yet, so the first attempt fails and the connection retries.
