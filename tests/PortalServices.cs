@@ -23,14 +23,8 @@ public static class PortalServices
     {
         services.AddSingleton<AuthenticationService>();
         services.AddTransient<AuthenticateRequestMessageHandler>();
-        services.AddHttpClient<ApiClient>(client => client.BaseAddress = portalUrl)
-            .ConfigurePrimaryHttpMessageHandler(() => portal ?? new HttpClientHandler())
-            .AddPolicyHandler((sp, _) => AuthenticateRequestMessageHandler.GetRetryPolicy(sp))
-            .AddHttpMessageHandler<AuthenticateRequestMessageHandler>();
-        services.AddHttpClient<FileApiClient>(client => client.BaseAddress = portalUrl)
-            .ConfigurePrimaryHttpMessageHandler(() => portal ?? new HttpClientHandler())
-            .AddPolicyHandler((sp, _) => AuthenticateRequestMessageHandler.GetRetryPolicy(sp))
-            .AddHttpMessageHandler<AuthenticateRequestMessageHandler>();
+        AddPortalClient<ApiClient>();
+        AddPortalClient<FileApiClient>();
 
         services.AddDbContext<DbContext>(options =>
         {
@@ -55,6 +49,12 @@ public static class PortalServices
                     RedirectUri = new Uri("http://localhost/", UriKind.Absolute)
                 });
             });
+
+        void AddPortalClient<TClient>() where TClient : class =>
+            services.AddHttpClient<TClient>(client => client.BaseAddress = portalUrl)
+                .ConfigurePrimaryHttpMessageHandler(() => portal ?? new HttpClientHandler())
+                .AddPolicyHandler((sp, _) => AuthenticateRequestMessageHandler.GetRetryPolicy(sp))
+                .AddHttpMessageHandler<AuthenticateRequestMessageHandler>();
     }).Build();
 
     /// <summary>
