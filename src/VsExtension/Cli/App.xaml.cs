@@ -214,14 +214,25 @@ namespace SelvaVex.VsExtension.Cli
             {
                 _logger.LogError(ex, "Failed to delete directory");
             }
+            finally
+            {
+                AppHost!.StopAsync().GetAwaiter().GetResult();
+                AppHost.Dispose();
+                base.OnExit(e);
+            }
         }
 
         private void App_DispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
         {
             // Log the exception
             _logger.LogError(e.Exception, "An unhandled error occurred");
-            // Prevent the application from crashing
+            // Prevent the application from crashing; an error before MainWindow is shown ends the
+            // application instead, as explicit shutdown mode would leave it running with no window.
             e.Handled = true;
+            if (MainWindow?.IsVisible != true)
+            {
+                Shutdown(1);
+            }
         }
     }
 }

@@ -290,10 +290,10 @@ namespace SelvaVex.VsExtension.Cli.Views
             appSettings.RemoveAll();
             // Source engines load a project DLL and all other engines load a factory DLL, so the
             // key name depends on the engine code.
-            var key = _engineDeployment.Engine.Code == EngineCode.Source ? "Engine.Source.ProjectDLL" : "Engine.Target.FactoryDll";
+            var key = ViewModel.EngineCode == EngineCode.Source ? "Engine.Source.ProjectDLL" : "Engine.Target.FactoryDll";
             appSettings.Add(new XElement("add",
                 new XAttribute("key", key),
-                new XAttribute("value", _engineDeployment.Engine.LoadLibrary)));
+                new XAttribute("value", _engineDeployment.Engine?.LoadLibrary ?? string.Empty)));
             foreach (var row in _engineDeployment.Settings.Where(s => s.Type == SettingType.Connection))
             {
                 appSettings.Add(new XElement("add",
