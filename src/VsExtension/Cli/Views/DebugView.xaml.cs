@@ -31,7 +31,7 @@ namespace SelvaVex.VsExtension.Cli.Views
 {
     public partial class DebugView
     {
-        private readonly ILogger<DeployView> _logger;
+        private readonly ILogger<DebugView> _logger;
         private readonly ApiClient _apiClient;
         private readonly FileApiClient _fileApiClient;
         private readonly RetryingHubConnection _hubConnection;
@@ -47,7 +47,7 @@ namespace SelvaVex.VsExtension.Cli.Views
         public ViewModelEngineDebug ViewModel { get; }
 
         public DebugView(
-            ILogger<DeployView> logger,
+            ILogger<DebugView> logger,
             ViewModelEngineDebug viewModel,
             LaunchOptions launchOptions,
             ApiClient apiClient,
@@ -89,10 +89,10 @@ namespace SelvaVex.VsExtension.Cli.Views
                 {
                     foreach (var vmTrack in ViewModel.Tracks)
                     {
-                        var s = masterPulse.Tracks.FirstOrDefault(t => t.TrackID == vmTrack.TrackID);
-                        if (s == null) continue;
+                        var track = masterPulse.Tracks.FirstOrDefault(t => t.TrackID == vmTrack.TrackID);
+                        if (track == null) continue;
 
-                        vmTrack.ProcessState = s.ProcessState;
+                        vmTrack.ProcessState = track.ProcessState;
                     }
                 }, ()=> Task.FromResult(_authenticationService.GetAccessToken()));
         }
@@ -274,7 +274,7 @@ namespace SelvaVex.VsExtension.Cli.Views
             var masterCsElement = connectionStrings.Elements().FirstOrDefault(e => string.Equals(e.Attribute("name")?.Value, "MigMaster"));
             if (masterCsElement == null)
             {
-                masterCsElement = new XElement("add", new XAttribute("name", @"MigMaster"));
+                masterCsElement = new XElement("add", new XAttribute("name", "MigMaster"));
                 connectionStrings.Add(masterCsElement);
             }
             masterCsElement.SetAttributeValue("connectionString", runtimeDownloadInfo.MasterConnectionString);
