@@ -186,7 +186,7 @@ public partial class DeployView : UserControl
         }
         catch (Exception ex)
         {
-            string errorMessage = $"An error occurred during deployment";
+            string errorMessage = "An error occurred during deployment";
             _logger.LogError(ex, errorMessage);
             ViewModel.Status = errorMessage;
             if (ViewModel.Tracks?.Any() == true)
@@ -289,7 +289,7 @@ public partial class DeployView : UserControl
                         _ => (false, false)
                     };
                     SetupWindow setupWindow = _sp.GetRequiredService<SetupWindow>();
-                    if (_FindParentWindow(this) is Window window)
+                    if (FindParentWindow(this) is Window window)
                     {
                         setupWindow.Owner = window;
                     }
@@ -318,7 +318,7 @@ public partial class DeployView : UserControl
         }
     }
 
-    private Window? _FindParentWindow(DependencyObject child)
+    private Window? FindParentWindow(DependencyObject child)
     {
         DependencyObject? parent = System.Windows.Media.VisualTreeHelper.GetParent(child);
 
